@@ -839,9 +839,8 @@ public class Bird : MonoBehaviour
 				continue;
 			}
 
-			// subLoopStartIndex is never reset after the first chain, so on a resumed search later
-			// chains also skip their first subLoopStartIndex waypoints.
-			for (int wi = subLoopStartIndex; wi < chain.waypoints.Count; wi++)
+			// A resumed search skips ahead in the chain it stopped in only.
+			for (int wi = ci == loopStartIndex ? subLoopStartIndex : 0; wi < chain.waypoints.Count; wi++)
 			{
 				var wp = chain.waypoints[wi];
 

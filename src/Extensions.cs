@@ -79,7 +79,7 @@ public static class Extensions
     {
         return new Color(target.r, target.g, target.b, a);
     }
-    public static IEnumerator WaitForLeanTween(int id)
+    public static IEnumerator WaitForLeanTween(this int id)
     {
         // Also ends at once for an id that never started or has already finished.
         while (LeanTween.isTweening(id))

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using Oracle;
+using static Oracle;
 using CUL.UI;
 using System.Text;
 using FMODUnity;
@@ -248,7 +248,7 @@ public class MenuController : UIViewController
         yield return new WaitForSecondsRealtime(wait);
         // With fadeOut of 0 the object stays active at full alpha.
         if(fadeOut > 0) {
-            id = LeanTween.value(cg.gameObject, 1f, 0f, fadeIn).setOnUpdate((float v) => { cg.alpha = v; }).id;
+            id = LeanTween.value(cg.gameObject, 1f, 0f, fadeOut).setOnUpdate((float v) => { cg.alpha = v; }).id;
             yield return StartCoroutine(id.WaitForLeanTween());
             cg.gameObject.SetActive(false);
         }

@@ -126,7 +126,7 @@ public class Person : MonoBehaviour
     PlayAnim(idleSad, Random.value);
   }
 
-  void OnDespawn()
+  void OnDespawned()
   {
     StopAndReleaseHitSound();
   }
