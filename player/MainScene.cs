@@ -33,8 +33,8 @@ namespace Player
 
             GameObject targetGo = Kit.Root("CameraTarget");
             var target = targetGo.AddComponent<Rigidbody2D>();
-            // Force camSpeed settles at speed camSpeed (force / (mass * drag)) within a quarter second.
-            target.mass = 0.25f;
+            // Force camSpeed settles at camSpeed / 4 (force / (mass * drag)), slower than the idle flock.
+            target.mass = 1f;
             target.drag = 4f;
 
             GameObject camGo = Kit.Root("Main Camera");
