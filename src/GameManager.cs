@@ -154,7 +154,7 @@ public class GameManager : Singleton<GameManager>
         {
             for (int i = 0; i < zenFlockSize; i++)
             {
-                SpawnBird(cam.ViewportToWorldPoint(new Vector2(UnityEngine.Random.Range(0.2f, 0.8f), UnityEngine.Random.Range(0.2f, 0.8f))));
+                SpawnBird(cam.ViewportToWorldPoint(RandomViewportPoint()));
             }
             zenPickupFlow = StartCoroutine(ZenPickupFlow());
             GameStarted_Zen();
@@ -262,10 +262,8 @@ public class GameManager : Singleton<GameManager>
 
         if (drawingChain == null)
         {
-            drawingChain = EZ_PoolManager.Spawn(waypointChainRef, Vector3.zero, Quaternion.identity).GetComponent<WaypointChain>();
-            drawingChain.SetChainCount(chainCounter++);
+            drawingChain = SpawnChain();
             drawingChain.SetDrawing(true);
-            waypointChains.Add(drawingChain);
             lastWaypoint = null;
             touchFX.InputStarted(info.pos);
         }
@@ -281,7 +279,7 @@ public class GameManager : Singleton<GameManager>
             Vector2 dir = (info.pos - from).normalized;
             float spacing = drawingChain.waypointSpacing;
             int steps = Mathf.FloorToInt(Vector2.Distance(from, info.pos) / spacing);
-            for (int i = 1; i <= steps && drawingChain != null; i++)
+            for (int i = 1; i <= steps; i++)
             {
                 lastWaypoint = AddWaypoint(drawingChain, from + dir * spacing * i);
             }
@@ -297,17 +295,23 @@ public class GameManager : Singleton<GameManager>
         return waypoint;
     }
 
-    public void BuildWaypointChainFromList(List<Transform> waypointTransforms, bool render, bool age)
+    private WaypointChain SpawnChain()
     {
         WaypointChain chain = EZ_PoolManager.Spawn(waypointChainRef, Vector3.zero, Quaternion.identity).GetComponent<WaypointChain>();
         chain.SetChainCount(chainCounter++);
+        waypointChains.Add(chain);
+        return chain;
+    }
+
+    public void BuildWaypointChainFromList(List<Transform> waypointTransforms, bool render, bool age)
+    {
+        WaypointChain chain = SpawnChain();
         chain.render = render;
         foreach (Transform t in waypointTransforms)
         {
             Waypoint waypoint = AddWaypoint(chain, t.position);
             waypoint.age = age;
         }
-        waypointChains.Add(chain);
         builtChains.Add(chain);
     }
 
@@ -382,9 +386,14 @@ public class GameManager : Singleton<GameManager>
             }
             if (bird.state != Bird.State.ReturnToScreen)
             {
-                bird.ReturnToScreen(new Vector2(UnityEngine.Random.Range(0.2f, 0.8f), UnityEngine.Random.Range(0.2f, 0.8f)));
+                bird.ReturnToScreen(RandomViewportPoint());
             }
         }
+    }
+
+    private static Vector2 RandomViewportPoint()
+    {
+        return new Vector2(UnityEngine.Random.Range(0.2f, 0.8f), UnityEngine.Random.Range(0.2f, 0.8f));
     }
 
     public void DEBUG_SpawnExtraBirds()
