@@ -176,10 +176,9 @@ namespace Player
             {
                 return false;
             }
-            for (Transform t = target.transform; t != null; t = t.parent)
+            foreach (CanvasGroup group in target.GetComponentsInParent<CanvasGroup>())
             {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled && !group.blocksRaycasts)
+                if (group.enabled && !group.blocksRaycasts)
                 {
                     return false;
                 }
@@ -271,10 +270,9 @@ namespace Player
         static float Alpha(TMP_Text text)
         {
             float alpha = text.color.a;
-            for (Transform t = text.transform; t != null; t = t.parent)
+            foreach (CanvasGroup group in text.GetComponentsInParent<CanvasGroup>())
             {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
+                if (group.enabled)
                 {
                     alpha *= group.alpha;
                 }

@@ -62,6 +62,8 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
+        public T[] GetComponentsInParent<T>() => go.GetComponentsInParent<T>();
+
         public void SendMessage(string methodName, object value = null,
                                 SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             go.SendMessage(methodName, value, options);

@@ -211,15 +211,18 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>()
         {
+            T[] found = GetComponentsInParent<T>();
+            return found.Length > 0 ? found[0] : default;
+        }
+
+        public T[] GetComponentsInParent<T>()
+        {
+            var found = new List<T>();
             for (Transform t = tf; t != null; t = t.parentTf)
             {
-                T found = t.go.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
+                t.go.Collect(found, false, true);
             }
-            return default;
+            return found.ToArray();
         }
 
         void Collect<T>(List<T> found, bool children, bool includeInactive)

@@ -150,10 +150,9 @@ namespace UnityEngine
             {
                 return false;
             }
-            for (Transform t = c.transform; t != null; t = t.parentTf)
+            foreach (CanvasGroup group in c.GetComponentsInParent<CanvasGroup>())
             {
-                CanvasGroup group = t.go.GetComponent<CanvasGroup>();
-                if (group != null && group.enabledSelf && !group.blocksRaycasts)
+                if (group.enabledSelf && !group.blocksRaycasts)
                 {
                     return false;
                 }

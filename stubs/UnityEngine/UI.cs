@@ -53,10 +53,9 @@ namespace UnityEngine.UI
             {
                 return false;
             }
-            for (Transform t = transform; t != null; t = t.parent)
+            foreach (CanvasGroup group in GetComponentsInParent<CanvasGroup>())
             {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled && !group.interactable)
+                if (group.enabled && !group.interactable)
                 {
                     return false;
                 }
