@@ -137,7 +137,7 @@ public class Bird : MonoBehaviour
 	Waypoint waypoint;
 	float speed;
 	public AnimationCurve unleashedSpeedTween;
-	int unleashedTweenID;
+	int unleashedTweenID = -1;
 
 	// waypoints
 	[Header("Waypoint Interaction...")]

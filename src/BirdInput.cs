@@ -21,6 +21,11 @@ public class BirdInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
         controller.GetComponent<CUL.UI.ScreenFadeUIView>().FadeInFinished += OnFadeInFinished;
     }
 
+    private void OnDestroy()
+    {
+        GameManager.GameEnded -= OnGameEnded;
+    }
+
     private void OnGameEnded()
     {
         interactable = false;
@@ -64,7 +69,7 @@ public class BirdInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
     }
 
     /// <summary>
-    /// Leaving the area releases the stroke, and entering again without a press starts a new one.
+    /// Leaving the area releases the stroke, and entering again with the pointer held starts a new one.
     /// </summary>
     public void OnPointerExit(PointerEventData eventData)
     {
@@ -74,7 +79,7 @@ public class BirdInput : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        if (!isPressed)
+        if (!isPressed && eventData.eligibleForClick)
             OnClick(true);
     }
 

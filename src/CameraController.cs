@@ -135,7 +135,9 @@ public class CameraController : Singleton<CameraController>
         PanTo(pos, defaultTransitionTime);
     }
     public void PanTo(Vector2 pos, float time) {
-        // Zero speed stops FixedUpdate adding force while the target is being tweened.
+        // Zero speed stops FixedUpdate adding force while the target is being tweened; a running
+        // speed transition is cancelled so it cannot raise it again.
+        LeanTween.cancel(gameObject);
         speed = 0f;
         LeanTween.cancel(cameraTarget.gameObject);
         LeanTween.move(cameraTarget.gameObject, pos, time).setEase(LeanTweenType.easeInOutQuart);

@@ -92,6 +92,7 @@ public class EndSequenceManager : MonoBehaviour
     }
 
     public void FadeInOverlay() {
+        LeanTween.cancel(overlay);
         overlay.gameObject.SetActive(true);
         // Starts from clear so every fade-in begins fully transparent, even after an interrupted
         // fade-out.
@@ -147,6 +148,7 @@ public class EndSequenceManager : MonoBehaviour
     }
 
     public void FadeInSpotlight() {
+        LeanTween.cancel(spotlight);
         spotlight.SetActive(true);
         spotlightRend.color = Color.clear;
         // The fade takes half the nudge time.

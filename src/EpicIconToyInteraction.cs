@@ -51,6 +51,11 @@ public class EpicIconToyInteraction : MonoBehaviour {
         GameManager.StartingNewGame += StopSpecialSound;
     }
 
+    void OnDestroy()
+    {
+        GameManager.StartingNewGame -= StopSpecialSound;
+    }
+
     /// <summary>
     /// Plays only when enabled, faded in, linked to an epic icon and that icon isn't mid-animation.
     /// </summary>
@@ -120,6 +125,7 @@ public class EpicIconToyInteraction : MonoBehaviour {
             // reuse a running tune.
             if(playbackState == PLAYBACK_STATE.STOPPED)
             {
+                epicToySpecialInteraction.release();
                 epicToySpecialInteraction = RuntimeManager.CreateInstance(epicToySpecialInteractionEvent);
                 epicToySpecialInteraction.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
                 epicToySpecialInteraction.setParameterValue(epicToyInteractionParam, index);

@@ -7,7 +7,7 @@ public class FauxParallax : MonoBehaviour
     [Tooltip("Depth 0 is no effect. Negative is closer to the screen")]
     public float depth;
     private Vector3 startPos;
-    private Vector2 startScale;
+    private Vector3 startScale;
     private Transform camTrans;
     private float defaultTan;
     public bool overridePosWithParentTransform;

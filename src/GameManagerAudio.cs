@@ -176,8 +176,7 @@ public class GameManagerAudio : Singleton<GameManagerAudio>
     public IEnumerator WaitForABeat(bool downBeat = false) {
 
         PLAYBACK_STATE ps;
-        // The playback state is read once before the loop and never refreshed, so the loop ends on
-        // a beat rather than on a later stop.
+        // The playback state is read again each frame, so the wait also ends when the music stops.
         endSequenceMusic.getPlaybackState(out ps);
 
         while(ps != PLAYBACK_STATE.STOPPED) {
@@ -194,6 +193,7 @@ public class GameManagerAudio : Singleton<GameManagerAudio>
                 }                
                 yield return null;
             }
+            endSequenceMusic.getPlaybackState(out ps);
         }
     }
 

@@ -22,7 +22,10 @@ public class LetterboxController : UIViewController
 
     public void Show()
     {
-        LeanTween.cancel(this.gameObject);
+        // A Show after a Hide keeps the view: the pending removal is stopped.
+        StopAllCoroutines();
+        LeanTween.cancel(top.gameObject);
+        LeanTween.cancel(bottom.gameObject);
 
         // Ignoring time scale keeps the bars moving at normal speed during the tutorial's slow
         // motion.
@@ -32,7 +35,8 @@ public class LetterboxController : UIViewController
 
     public void Hide()
     {
-        LeanTween.cancel(this.gameObject);
+        LeanTween.cancel(top.gameObject);
+        LeanTween.cancel(bottom.gameObject);
 
         LeanTween.scale(top, flatScale, transitionTime).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true);
         LeanTween.scale(bottom, flatScale, transitionTime).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true);

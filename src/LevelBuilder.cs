@@ -111,6 +111,8 @@ public class LevelBuilder : MonoBehaviour
             for (int i = 0; i < 2; i++) {
                 var quoteInstance = SpawnQuote(Vector2.zero);
                 quoteInstance.PrecacheTextAndDespawn();
+                // It despawns itself, so DeSpawnAll must not despawn it again.
+                stuffToDespawn.Remove(quoteInstance.gameObject);
             }
         }
 

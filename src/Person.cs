@@ -114,6 +114,9 @@ public class Person : MonoBehaviour
     // Released clears holdCameraSetting, so each spawn restores it from the inspector value.
     holdCameraSetting = holdCamera;
 
+    // A reused person may still be mirrored from its last life.
+    transform.localScale = Vector3.one;
+    gaugeFill.transform.localScale = Vector3.one;
     if (sprite != null && Random.value < 0.5f)
     {
       // Half the persons are mirrored at random, and the gauge fill gets the same scale.

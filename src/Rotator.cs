@@ -15,6 +15,12 @@ public class Rotator : MonoBehaviour
   float rotSpeed;
   bool reverse;
 
+  // OnEnable can reset before Start runs, so the start rotation is also taken here.
+  void Awake()
+  {
+    origRot = transform.rotation;
+  }
+
   // Use this for initialization
   void Start()
   {

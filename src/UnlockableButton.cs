@@ -187,6 +187,9 @@ public class UnlockableButton : MonoBehaviour
 		// Realtime waits keep the sequence running while the game time scale is changed.
 		yield return new WaitForSecondsRealtime(.5f);
 
+		// An earlier run's sound still playing is stopped before its handle is replaced.
+		progress.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+		progress.release();
 		progress = RuntimeManager.CreateInstance(progressEvent);
 		SetSoundParam(0f);
 		progress.start();

@@ -68,6 +68,11 @@ public class WaypointChain : MonoBehaviour {
 		GameManager.PlayerUnpaused += OnUnpaused;
     }
 
+	void OnDestroy() {
+		GameManager.PlayerPaused -= OnPaused;
+		GameManager.PlayerUnpaused -= OnUnpaused;
+	}
+
 	private void OnSpawned() {
 		despawning = false;
 		render = true;

@@ -65,9 +65,8 @@ public class WispTrail : MonoBehaviour
 
             for (int i = 0; i < alphaKeysClone.Length; i++)
             {
-                // Scales the already-scaled alpha, so the fade compounds and drops faster than the
-                // linear multiplier.
-                alphaKeysClone[i].alpha = alphaKeysClone[i].alpha * multiplier;
+                // Scales the original alpha, so the fade is linear over fadeOutTime.
+                alphaKeysClone[i].alpha = alphaKeys[i].alpha * multiplier;
             }
 
             gradient.SetKeys(colKeys, alphaKeysClone);

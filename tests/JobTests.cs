@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -154,6 +155,13 @@ namespace Tests
                 Assert.Equal(80f, Gm.menuController.zenButton.unlockableButton.unlockProgressImg.rectTransform.sizeDelta.x, 1);
                 Assert.Contains("ZenButton is not interactable", s.Run("click ZenButton"));
             }
+            using (var s = new Session())
+            {
+                // Unlocked before the buttons appear, the bar is asked twice; no progress sound is left playing.
+                string menu = s.Run("option UnlockZenMode", Intro, "wait 6", "show");
+                Assert.Contains("ZenLabelUnlockedText: Zen", menu);
+                Assert.DoesNotContain("event:/UI/ZenUnlockProgress", Sounds(menu));
+            }
             using (var s = new Session(Session.Data(birds: 60)))
             {
                 Assert.Contains("ZenLabelUnlockedText: Zen", s.Run(Intro, "wait 4", "show"));
@@ -217,7 +225,12 @@ namespace Tests
                 string menu = s.Run(Intro, "show");
                 Assert.Contains("BirdCounterText: 3", menu);
                 s.Run("click StoryButton", "wait 4", "option FinishCurrentLevel");
-                Assert.True(s.WaitForShown("tap to continue"));
+                Assert.True(s.WaitForShown("RegretText"));
+                Assert.DoesNotContain("tap to continue", s.Run("wait 0.5", "show"));
+                // The end music reaches its end while the popup waits for a beat.
+                var music = typeof(GameManagerAudio).GetField("endSequenceMusic", BindingFlags.NonPublic | BindingFlags.Instance);
+                ((FMOD.Studio.EventInstance)music.GetValue(Singleton<GameManagerAudio>.Instance)).stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+                Assert.True(s.WaitForShown("tap to continue", 5f));
                 Assert.NotEqual(first, Line(s.Show(), "RegretText"));
                 s.Run("click RegretPopup", "wait 10");
                 Assert.Equal(2, (int)s.Saved()["story"]["rounds"]);

@@ -29,6 +29,7 @@ namespace UnityEngine.EventSystems
     public class PointerEventData
     {
         public Vector2 position { get; set; }
+        public bool eligibleForClick { get; set; }
     }
 
     public class UIBehaviour : MonoBehaviour
