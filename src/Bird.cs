@@ -663,7 +663,7 @@ public class Bird : MonoBehaviour
 			}
 			else
 			{
-				targetPos = (Vector2)gameManager.cam.ViewportToWorldPoint(returnToScreenPos);
+				targetPos = gameManager.cam.ViewportToWorldPoint(returnToScreenPos);
 			}
 			Vector2 diffToTarget = targetPos - cachedPos;
 			Vector2 dirToTarget = diffToTarget.normalized;
@@ -1035,7 +1035,7 @@ public class Bird : MonoBehaviour
 		{
 			wingStep = step;
 			// stretch the wings
-			var lrp = Mathf.Lerp(wingMinScale, wingMaxScale, (float)wingStep / (float)wingAnimSteps);
+			var lrp = Mathf.Lerp(wingMinScale, wingMaxScale, (float)wingStep / wingAnimSteps);
 
 			var bird1Scale = birdSpriteScaleOrig;
 			bird1Scale.x *= lrp;
@@ -1560,7 +1560,7 @@ public class Bird : MonoBehaviour
 
 	bool IsOnScreen()
 	{
-		Vector2 spos = (Vector2)Singleton<GameManager>.Instance.cam.WorldToViewportPoint(cachedPos);
+		Vector2 spos = Singleton<GameManager>.Instance.cam.WorldToViewportPoint(cachedPos);
 		return spos.x > 0f && spos.x < 1f && spos.y > 0f && spos.y < 1f;
 	}
 

@@ -70,7 +70,7 @@ public class CameraController : Singleton<CameraController>
     /// </summary>
     private void HandleAspect()
     {
-        float currentAspect = (float)Screen.width / (float)Screen.height;
+        float currentAspect = (float)Screen.width / Screen.height;
         if (currentAspect < idealAspect) {
             scaleFactor = idealAspect / currentAspect;
             cam.orthographicSize = defaultHeight * scaleFactor;

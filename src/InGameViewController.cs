@@ -335,7 +335,7 @@ public class InGameViewController : UIViewController
                     count = wc.waypoints.Count;
             }
 
-            norm = (float)count / (float)target;
+            norm = (float)count / target;
             // Smooths the bar by moving 20% of the gap each frame. From 0 toward 0.5 it shows 0.1,
             // then 0.18.
             normLerp = Mathf.Lerp(normLerp, norm, 0.2f);

@@ -88,7 +88,7 @@ public class LevelBuilder : MonoBehaviour
             foreach (var person in personMarkers) {
                 // Markers are found across all loaded scenes, so any PersonMarker in the base
                 // scene would also spawn a passenger.
-                Person personInstance = SpawnPerson(person.personType,(Vector2)person.transform.position);
+                Person personInstance = SpawnPerson(person.personType,person.transform.position);
 
                 if (person.autoRelease) {
                     personInstance.AutoRelease();
@@ -101,7 +101,7 @@ public class LevelBuilder : MonoBehaviour
 
             QuoteMarker[] quoteMarkers = FindObjectsOfType<QuoteMarker>();
             foreach (var quoteMarker in quoteMarkers) {
-                var quoteInstance = SpawnQuote((Vector2)quoteMarker.transform.position);
+                var quoteInstance = SpawnQuote(quoteMarker.transform.position);
                 quoteInstance.Init(QuoteController.Context.StoryMode);
             }
 

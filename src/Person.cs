@@ -298,7 +298,7 @@ public class Person : MonoBehaviour
     StopAndReleaseHitSound();
     hitInstance = RuntimeManager.CreateInstance(hitEvent);
     hitInstance.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-    hitInstance.setParameterValue(hitParam, (float)hits); 
+    hitInstance.setParameterValue(hitParam, hits); 
     hitInstance.start();
     // On the final hit the instance is released without being stopped, so it plays out and FMOD
     // frees it when it is done.

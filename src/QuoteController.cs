@@ -224,7 +224,7 @@ public class QuoteController : MonoBehaviour
     quoteAudio = RuntimeManager.CreateInstance(quoteAudioEvent);
     quoteAudio.set3DAttributes(transform.To3DAttributes());
     // The zen counter is passed to the event before it starts.
-    quoteAudio.setParameterValue(GameManager.Instance.zenCounterParam, (float)GameManager.Instance.GetZenCounter());
+    quoteAudio.setParameterValue(GameManager.Instance.zenCounterParam, GameManager.Instance.GetZenCounter());
     UpdateQuoteAudioParam(0);
     quoteAudio.start();
   }

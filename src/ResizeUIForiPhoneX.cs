@@ -38,7 +38,7 @@ public class ResizeUIForiPhoneX : MonoBehaviour
             // add Padding for an extremely tall Android 
             if (Application.platform == RuntimePlatform.Android)
             {
-                float aspect = (float)Screen.width / (float)Screen.height;
+                float aspect = (float)Screen.width / Screen.height;
                 if (aspect < idealAspect)
                 {
                     SetPaddingTallAndroid();

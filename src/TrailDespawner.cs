@@ -7,7 +7,7 @@ public class TrailDespawner : MonoBehaviour
 {
     public void Enable()
     {
-        TrailRenderer trail = GetComponent<TrailRenderer>() as TrailRenderer;
+        TrailRenderer trail = GetComponent<TrailRenderer>();
         // Waiting the trail's own lifetime lets the last segment fade before the object goes back
         // to the pool. A TrailRenderer is required on this object.
         StartCoroutine(DespawnAfter(trail.time));

@@ -247,7 +247,7 @@ public class WaypointChain : MonoBehaviour {
 		if (isBeingDrawn) {
 			Vector3 lastPos = points[points.Count - 1];
 
-			Vector3 offset = (Vector2)touchPos - (Vector2)lastPos;
+			Vector3 offset = touchPos - (Vector2)lastPos;
 			float dist = offset.magnitude;
 
 			// Keeps the drawn tip at least half a spacing from the last point so the end direction

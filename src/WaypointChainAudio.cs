@@ -143,7 +143,7 @@ public class WaypointChainAudio : MonoBehaviour
     void StartDrawingAudio()
     {
         drawingAudio = RuntimeManager.CreateInstance(drawingAudioEvent);
-        drawingAudio.set3DAttributes(RuntimeUtils.To3DAttributes((Vector3)chain.GetDrawingPos()));
+        drawingAudio.set3DAttributes(RuntimeUtils.To3DAttributes(chain.GetDrawingPos()));
         drawingAudio.setParameterValue(Singleton<GameManager>.Instance.zenCounterParam, Singleton<GameManager>.Instance.GetZenCounter());
         drawingAudio.start();
     }
@@ -159,7 +159,7 @@ public class WaypointChainAudio : MonoBehaviour
             direction = chain.GetDrawingDirection();
         }
 
-        drawingAudio.set3DAttributes(RuntimeUtils.To3DAttributes((Vector3)chain.GetDrawingPos()));
+        drawingAudio.set3DAttributes(RuntimeUtils.To3DAttributes(chain.GetDrawingPos()));
         drawingAudio.setParameterValue(xPosParam, pos.x);
         drawingAudio.setParameterValue(yPosParam, pos.y);
         drawingAudio.setParameterValue(velocityParam, velocity);
@@ -180,7 +180,7 @@ public class WaypointChainAudio : MonoBehaviour
     void StartChainAudio()
     {
         chainAudio = RuntimeManager.CreateInstance(chainAudioEvent);
-        chainAudio.set3DAttributes(RuntimeUtils.To3DAttributes((Vector3)chain.GetDrawingPos()));
+        chainAudio.set3DAttributes(RuntimeUtils.To3DAttributes(chain.GetDrawingPos()));
         chainAudio.setParameterValue(Singleton<GameManager>.Instance.zenCounterParam, Singleton<GameManager>.Instance.GetZenCounter());
         chainAudio.start();
     }
@@ -190,7 +190,7 @@ public class WaypointChainAudio : MonoBehaviour
         // Once drawing stops, the chain event stays where the pointer last was.
         if (drawing)
         {
-            chainAudio.set3DAttributes(RuntimeUtils.To3DAttributes((Vector3)chain.GetDrawingPos()));
+            chainAudio.set3DAttributes(RuntimeUtils.To3DAttributes(chain.GetDrawingPos()));
         }
 
         chainAudio.setParameterValue(xPosParam, pos.x);
