@@ -1573,8 +1573,7 @@ public class Bird : MonoBehaviour
 	{
 		var dot = Vector2.Dot(a, b);
 		// Example: dot 0.5 gives (0.5 - 1) * -1 * 90 = 45.
-		var dotToAngle = ((dot - 1f) * -1f) * 90f;
-		return dotToAngle;
+		return ((dot - 1f) * -1f) * 90f;
 	}
 #endregion
 }

@@ -105,7 +105,7 @@ public class CameraController : Singleton<CameraController>
         Person[] allPeople = FindObjectsOfType<Person>();
         foreach (Person p in allPeople) {
             if (p.GetHoldCamera()) {
-                peopleToStopFor.Add(p.GetComponent<Person>());
+                peopleToStopFor.Add(p);
             }
         }
     }

@@ -93,7 +93,7 @@ public class EndSequenceManager : MonoBehaviour
 
     public void FadeInOverlay() {
         LeanTween.cancel(overlay);
-        overlay.gameObject.SetActive(true);
+        overlay.SetActive(true);
         // Starts from clear so every fade-in begins fully transparent, even after an interrupted
         // fade-out.
         overlayRend.color = Color.clear;
@@ -107,7 +107,7 @@ public class EndSequenceManager : MonoBehaviour
         LeanTween.color(overlay, Color.clear, 1f)
             .setEase(LeanTweenType.easeInOutCubic)
             .setIgnoreTimeScale(true)
-            .setOnComplete( () => overlay.gameObject.SetActive(false));
+            .setOnComplete( () => overlay.SetActive(false));
     }
 
 

@@ -143,9 +143,9 @@ public class GameManagerAudio : Singleton<GameManagerAudio>
             metronome.gameObject.SetActive(true);
             Vector2 metroSize = metronome.sizeDelta;
             // Beats 1 and 4 get the tall bar; the others get a half-height, half-transparent one.
-            metroSize.y = (beatInfo.beat == 1 || beatInfo.beat == 4) ? 10f : 5f;
+            metroSize.y = downbeat ? 10f : 5f;
             metronome.sizeDelta = metroSize;
-            metronome.GetComponent<Image>().color = (beatInfo.beat == 1 || beatInfo.beat == 4) ? Color.magenta : Color.magenta.OverrideAlpha(0.5f);
+            metronome.GetComponent<Image>().color = downbeat ? Color.magenta : Color.magenta.OverrideAlpha(0.5f);
     
             // Beat 1 overrides the magenta set above so the bar start stands out in red.
             if (beatInfo.beat == 1) {

@@ -261,7 +261,7 @@ public class MenuController : UIViewController
         mainMenuButtonsRoot.SetActive(true);
         mainMenuButtonsCG.alpha = 0;
         float time = 0.5f;
-        int id = LeanTween.value(0f, 1f, time).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true).setOnUpdate((float v) => { mainMenuButtonsCG.alpha = v; }).id;
+        LeanTween.value(0f, 1f, time).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true).setOnUpdate((float v) => { mainMenuButtonsCG.alpha = v; });
         // Waits only a quarter of the fade (0.125 s), so the next step starts while the buttons
         // are still fading in.
         yield return new WaitForSecondsRealtime(time / 4f);
@@ -314,7 +314,7 @@ public class MenuController : UIViewController
         sideBarRoot.SetActive(true);
         sideBarCG.alpha = 0;
         float time = 0.5f;
-        int id = LeanTween.value(0f, 1f, time).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true).setOnUpdate((float v) => { sideBarCG.alpha = v; }).id;
+        LeanTween.value(0f, 1f, time).setEase(LeanTweenType.easeOutCubic).setIgnoreTimeScale(true).setOnUpdate((float v) => { sideBarCG.alpha = v; });
         helpButton.SetActive(Singleton<GameInfo>.Instance.helpButtonShown);
         yield return new WaitForSeconds(time / 4);
     }

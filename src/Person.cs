@@ -394,7 +394,7 @@ public class Person : MonoBehaviour
   IEnumerator FadeOutGauge()
   {
     float fadeTime = 0.5f;
-    var id = LeanTween.color(gaugeOutline.rectTransform, gaugeCol.OverrideAlpha(0f), fadeTime).id;
+    LeanTween.color(gaugeOutline.rectTransform, gaugeCol.OverrideAlpha(0f), fadeTime);
     LeanTween.color(gaugeFill.rectTransform, gaugeCol.OverrideAlpha(0f), fadeTime);
 
     yield return new WaitForSeconds(fadeTime);

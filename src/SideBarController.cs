@@ -138,9 +138,7 @@ public class SideBarController : MonoBehaviour
 
 		lastOffsetNormalised = v;
 
-		Color expandedColor = backingExpandedCol;
-		Color collapsedColor = backingCollapsedCol;
-		Color lerpedColor = Color.Lerp(expandedColor, collapsedColor, v);
+		Color lerpedColor = Color.Lerp(backingExpandedCol, backingCollapsedCol, v);
 		foreach (Image img in applyBackingList)
 			img.color = lerpedColor;
 	}
