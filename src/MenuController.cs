@@ -366,8 +366,8 @@ public class MenuController : UIViewController
         epicRoot.SetActive(regret.isEpic);
         if (regret.isEpic) {
             // For an epic quote, regret.id must be a valid index into epicsReleased.
-            bool t = Singleton<GameInfo>.Instance.epicsReleased[regret.id];
-            if (t) regretBoxEpic.SetCollected();
+            bool released = Singleton<GameInfo>.Instance.epicsReleased[regret.id];
+            if (released) regretBoxEpic.SetCollected();
             else regretBoxEpic.SetUncollected();
         }
 
