@@ -903,8 +903,8 @@ public class Bird : MonoBehaviour
 		var dirToTarget = diff.normalized;
 
 		// check direction
-		var dot = Angle(dirToTarget, w.GetFacing());
-		var weighting1 = (dot) * turnOnArrivalWeighting;
+		var arrivalAngle = Angle(dirToTarget, w.GetFacing());
+		var weighting1 = arrivalAngle * turnOnArrivalWeighting;
 		weighting += weighting1;
 		if (earlyOut && weighting > bestWeighting)
 		{
@@ -1037,9 +1037,9 @@ public class Bird : MonoBehaviour
 			// stretch the wings
 			var lrp = Mathf.Lerp(wingMinScale, wingMaxScale, (float)wingStep / wingAnimSteps);
 
-			var bird1Scale = birdSpriteScaleOrig;
-			bird1Scale.x *= lrp;
-			bird2T.localScale = bird1Scale;
+			var bird2Scale = birdSpriteScaleOrig;
+			bird2Scale.x *= lrp;
+			bird2T.localScale = bird2Scale;
 
 			var shadow2Scale = birdShadowSpriteScaleOrig;
 			shadow2Scale.x *= lrp;
